@@ -36,9 +36,8 @@ public class AnimalBeh : MonoBehaviour
         
         if (cancel) return;
 
-        // Integer Random.Range excludes its max, so each axis is -1 or 0 and the animal never
-        // heads in a positive direction.
-        movement = new Vector3(Random.Range(-1, 1), 0, Random.Range(-1, 1));
+        // Integer Random.Range excludes its max, so each axis is -1, 0 or 1.
+        movement = new Vector3(Random.Range(-1, 2), 0, Random.Range(-1, 2));
         await UniTask.WaitForSeconds(Random.Range(1, 3));
 
         // Re-runs itself after each wait; the cancel flag set in OnDestroy is what ends the chain.

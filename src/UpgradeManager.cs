@@ -133,7 +133,7 @@ public class UpgradeManager : MonoBehaviour
             //2
             upgradeList.Add(NewUpgrade(
                 "Здоровье", 
-                new List<int> { 2,5, 10, 15, 35, 45, 55, 65, 75, 90, 100, 105, 110 }, 
+                new List<int> { 2,5, 10, 15, 35, 45, 55, 65, 75, 90, 100, 105, 110, 115, 120 }, 
                 new List<int> { 3 ,7, 15}, 
                 new List<float> { 5, 7.5f, 12, 17.5f, 22.5f, 28, 35, 45, 55, 70, 80, 100, 120, 150, 200, 250 }));//стартовое хп
             //3

@@ -18,6 +18,7 @@ public class VillageBeh : MonoBehaviour
         _cts = new CancellationTokenSource();
         _ = _cts.Token;
         _rb = GetComponent<Rigidbody>();
+        Run();
     }
 
     private void OnDestroy()
