@@ -217,7 +217,7 @@ namespace UnityEngine
     {
         public const float step = 0.02f;
         static int frame;
-        public static float time => frame * step;
+        static float time => frame * step;
         public static readonly List<GameObject> scene = new List<GameObject>();
         internal static readonly List<GameObject> destroyed = new List<GameObject>();
         internal static readonly List<Func<bool>> tweens = new List<Func<bool>>();

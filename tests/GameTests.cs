@@ -43,8 +43,7 @@ public class GameTests
     }
 
     static object Field(object target, string name) => target.GetType().GetField(name, Any).GetValue(target);
-    static GameObject Object(string name) => Engine.scene.FirstOrDefault(g => g.name == name);
-    static string Label(string name) => Object(name).GetComponent<TMP_Text>().text;
+    static string Label(string name) => GameObject.Find(name).GetComponent<TMP_Text>().text;
     static CreeperBeh Creeper => Program.Find<CreeperBeh>();
 
     [Fact]
@@ -138,17 +137,17 @@ public class GameTests
     {
         var creeper = StartRun();
         creeper.creeper_health = 1000;
-        var (crate, present, block) = (Object("Crate").GetComponent<DestructableBeh>(), Object("Present").GetComponent<DestructableBeh>(), Object("Block").GetComponent<DestructableBeh>());
+        var (crate, present, block) = (GameObject.Find("Crate").GetComponent<DestructableBeh>(), GameObject.Find("Present").GetComponent<DestructableBeh>(), GameObject.Find("Block").GetComponent<DestructableBeh>());
         Assert.Contains("not enough power", Run("press Space", "wait 1.1"));
         Assert.Equal((5f, 2, 50f), (crate.health, (int)Field(crate, "gain_remained"), block.health));
 
         present.GetType().GetField("isPresentInsidePresent", Any).SetValue(present, true);
         creeper.creeper_damage = 100;
         Run("wait 0.3", "press Space", "wait 1.1");
-        Assert.Null(Object("Crate"));
-        Assert.Null(Object("Present"));
-        Assert.Null(Object("Block"));
-        Assert.NotNull(Object("Present(Clone)"));
+        Assert.Null(GameObject.Find("Crate"));
+        Assert.Null(GameObject.Find("Present"));
+        Assert.Null(GameObject.Find("Block"));
+        Assert.NotNull(GameObject.Find("Present(Clone)"));
         int points = Engine.scene.Count(g => g.name == "ScorePoint(Clone)") + creeper.powder_score;
         Assert.Equal(5 + (int)Field(present, "gain") + 5, points);
     }
@@ -176,13 +175,13 @@ public class GameTests
         Assert.Equal(0f, creeper.creeper_health);
         Run("move -1 0 1");
         Assert.Equal(0f, creeper.creeper_health);
-        Assert.NotNull(Object("Flower"));
+        Assert.NotNull(GameObject.Find("Flower"));
         Run("move 1 1 1");
         Assert.InRange(creeper.powder_score, 99, 124);
 
         Run("press Escape", "wait 0.1", "click 4", "press Return", "wait 0.1", "move -1 0 1");
         Assert.Equal((true, 7f), (Creeper.canEatFlowers, Creeper.creeper_health));
-        Assert.Null(Object("Flower"));
+        Assert.Null(GameObject.Find("Flower"));
     }
 
     [Fact]
@@ -190,9 +189,9 @@ public class GameTests
     {
         StartRun();
         Run("wait 2");
-        var arrow = Object("Arrow(Clone)");
+        var arrow = GameObject.Find("Arrow(Clone)");
         Assert.NotNull(arrow);
-        Assert.Equal(8.53, Object("Guardian").transform.rotation.eulerAngles.y, 1);
+        Assert.Equal(8.53, GameObject.Find("Guardian").transform.rotation.eulerAngles.y, 1);
         Run("wait 5");
         Assert.DoesNotContain(arrow, Engine.scene);
         Run("move 0 1 1.2", "wait 6");
@@ -203,7 +202,7 @@ public class GameTests
     public void TheAnimalWandersInEveryDirection()
     {
         StartRun();
-        var body = Object("Animal").GetComponent<Rigidbody>();
+        var body = GameObject.Find("Animal").GetComponent<Rigidbody>();
         var seen = Enumerable.Range(0, 120).Select(_ => { Run("wait 0.5"); return body.velocity; }).ToList();
         Assert.All(seen, v => Assert.True(v.x is -2 or 0 or 2 && v.z is -2 or 0 or 2));
         Assert.Contains(seen, v => v.x > 0);
@@ -214,7 +213,7 @@ public class GameTests
     public void TheVillagerWandersFasterNearThePlayer()
     {
         StartRun();
-        var villager = Object("Villager");
+        var villager = GameObject.Find("Villager");
         List<Vector3> Sample(float x, float z) => Enumerable.Range(0, 20).Select(_ =>
         {
             villager.transform.position = new Vector3(x, 0, z);
