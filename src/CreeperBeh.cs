@@ -140,6 +140,13 @@ public class CreeperBeh : MonoBehaviour
         if (other.gameObject.CompareTag("arrow") && isAlive)
         {
             creeper_health -= 5;
+            if (creeper_health <= 0)
+            {
+                creeper_health = 0;
+                _meshRenderer.material = mat_black;
+                isAlive = false;
+                Debug.Log("you're died");
+            }
         }
         
         if (other.gameObject.CompareTag("pizza") && isAlive)

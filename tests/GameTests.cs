@@ -168,26 +168,29 @@ public class GameTests
     }
 
     [Fact]
-    public void PizzaGivesPowderArrowsHurtAndFlowersHealOnlyWhenUpgraded()
+    public void PizzaGivesPowderArrowsHurtAndKillAndFlowersHealOnlyWhenUpgraded()
     {
-        var creeper = StartRun();
+        var creeper = StartRun(3, "click 2");
         Run("wait 2.9");
-        Assert.Equal(0f, creeper.creeper_health);
+        Assert.Equal(2.5f, creeper.creeper_health);
         Run("move -1 0 1");
-        Assert.Equal(0f, creeper.creeper_health);
+        Assert.Equal(2.5f, creeper.creeper_health);
         Assert.NotNull(GameObject.Find("Flower"));
         Run("move 1 1 1");
         Assert.InRange(creeper.powder_score, 99, 124);
 
         Run("press Escape", "wait 0.1", "click 4", "press Return", "wait 0.1", "move -1 0 1");
-        Assert.Equal((true, 7f), (Creeper.canEatFlowers, Creeper.creeper_health));
+        Assert.Equal((true, 9.5f), (Creeper.canEatFlowers, Creeper.creeper_health));
         Assert.Null(GameObject.Find("Flower"));
+        Run("wait 4", "move 1 0 1");
+        Assert.Equal(0f, Creeper.creeper_health);
+        Assert.Equal(-5, Creeper.transform.position.x, 2);
     }
 
     [Fact]
     public void TheGuardianShootsAtAPlayerInRangeOnly()
     {
-        StartRun();
+        StartRun().creeper_health = 1000;
         Run("wait 2");
         var arrow = GameObject.Find("Arrow(Clone)");
         Assert.NotNull(arrow);
@@ -235,7 +238,7 @@ public class GameTests
         Assert.Equal(("7.5/7.5", "Score: 0"), (Label("HP"), Label("Score")));
         Run("wait 3");
         Assert.Equal("2.5/7.5", Label("HP"));
-        Run("move 0 1 1");
+        Run("move -1 0 1", "move 1 1 1");
         Assert.InRange(Creeper.powder_score, 99, 124);
         Assert.Equal($"Score: {Creeper.powder_score}", Label("Score"));
     }
