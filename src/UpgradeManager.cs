@@ -77,7 +77,7 @@ public class UpgradeManager : MonoBehaviour
         balance_text.text = $"Баланс: {powderBalance}";
         // Checked again here because the count survives scene reloads and the button would
         // otherwise stay hidden.
-        if(upg_count == 17 || upg_count == 36)
+        if((upg_count == 17 && tier_number == 1) || (upg_count == 36 && tier_number == 2))
             evolveButton.SetActive(true);
         
     }

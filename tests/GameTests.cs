@@ -84,12 +84,14 @@ public class GameTests
         Assert.DoesNotContain("EvolveButton", Run(clicks.Skip(1).Append("click evolve").Append("show").ToArray()));
         Assert.Equal(1, UpgradeManager.tier_number);
         Assert.Contains("EvolveButton", Run("click 0", "show"));
+        Assert.Contains("EvolveButton", Run("press Return", "wait 0.1", "press Escape", "wait 0.1", "show"));
         var screen = Run("click evolve", "show");
         Assert.Equal(2, UpgradeManager.tier_number);
         Assert.Contains("Tier2 Button0 progress: 5/10", screen);
         Assert.Contains("Tier2 Button2 progress: 3/7", screen);
         Assert.DoesNotContain("Tier1", screen);
         Assert.DoesNotContain("EvolveButton", screen);
+        Assert.DoesNotContain("EvolveButton", Run("press Return", "wait 0.1", "press Escape", "wait 0.1", "show"));
     }
 
     [Fact]
