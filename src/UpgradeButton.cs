@@ -34,7 +34,7 @@ public class UpgradeButton : MonoBehaviour
         // Each tier caps the level; upgrade_tier is 1-based, so it is shifted into the 0-based cap
         // list.
         progress.text = $"{UpgradeManager.upgradeList[button_id].curLevel}/{UpgradeManager.upgradeList[button_id].maxlevel_tier[upgrade_tier - 1]}";
-        if (UpgradeManager.upgradeList[button_id].curLevel == UpgradeManager.upgradeList[button_id].maxlevel_tier[upgrade_tier - 1])
+        if (UpgradeManager.upgradeList[button_id].curLevel >= UpgradeManager.upgradeList[button_id].maxlevel_tier[upgrade_tier - 1])
         {
             price.text = "max"; return;
         }

@@ -268,6 +268,6 @@ public class GameTests
         Run("click 2");
         Assert.Equal(("14/15", "120 пороха", 885), (Label("Tier3 Button2 progress"), Label("Tier3 Button2 price"), UpgradeManager.powderBalance));
         Run("click 2");
-        Assert.Equal((15, 765), (UpgradeManager.upgradeList[2].curLevel, UpgradeManager.powderBalance));
+        Assert.Equal(("15/15", "max", 765), (Label("Tier3 Button2 progress"), Label("Tier3 Button2 price"), UpgradeManager.powderBalance));
     }
 }
