@@ -60,9 +60,9 @@ public class DestructableBeh : MonoBehaviour
             }
             Debug.Log("obj damaged");
             health -= other.gameObject.GetComponentInParent<CreeperBeh>().creeper_damage;
-            // Points owed for total damage so far. Example: count 5, health 25 down to 13 gives
-            // ceil(12/5) = 3.
-            int popnet = Mathf.CeilToInt((max_health - health) / count);
+            // Points owed for total damage so far, less those already dropped. Example: count 5,
+            // health 25 down to 13 gives ceil(12/5) = 3.
+            int popnet = Mathf.CeilToInt((max_health - health) / count) - (gain - gain_remained);
             Debug.Log($"результат {popnet}");
             // Never drops more than gain_remained, so the object yields at most gain points in
             // all.

@@ -117,38 +117,35 @@ public class UpgradeManager : MonoBehaviour
     private void UpgradeInitilization()
     {
         //0
-        for (int i = 0; i < 5; i++)
-        {
-            upgradeList.Add(NewUpgrade(
-                "Радиус", 
-                new List<int> { 1,2,5,7,10,15,20,27,34,45,60,70,80,85,90,95 }, 
-                new List<int> { 5,10,15 }, 
-                new List<float> { 3, 3.2f, 3.4f, 3.7f, 4f, 4.5f, 5.1f, 5.9f, 7f, 8f, 9.5f, 10f, 11f, 13, 15, 18, 18}));//основа - радиус взрыва
-            //1
-            upgradeList.Add(NewUpgrade(
-                "Сила взрыва", 
-                new List<int> { 3, 5, 10, 15, 20, 50, 70, 80, 85, 90, 95, 100, 110, 120, 130, 140}, 
-                new List<int> { 5,10,15 },
-                new List<float> { 5, 7, 12, 15, 20, 25, 30, 35, 40, 47, 55, 60, 70, 80, 90, 100, 120 }));//урон в очагах
-            //2
-            upgradeList.Add(NewUpgrade(
-                "Здоровье", 
-                new List<int> { 2,5, 10, 15, 35, 45, 55, 65, 75, 90, 100, 105, 110, 115, 120 }, 
-                new List<int> { 3 ,7, 15}, 
-                new List<float> { 5, 7.5f, 12, 17.5f, 22.5f, 28, 35, 45, 55, 70, 80, 100, 120, 150, 200, 250 }));//стартовое хп
-            //3
-            upgradeList.Add(NewUpgrade(
-                "Скорость крипера", 
-                new List<int> { 5, 10, 25, 35, 45, 55, 65, 70, 77, 88, 99 },
-                new List<int> { 3,7, 10 },
-                new List<float> { 5, 5.5f, 6, 6.5f, 7, 7.5f, 8, 8.5f, 10, 11, 12 }));//скорость
-            //4
-            upgradeList.Add(NewUpgrade(
-                "Съедобные цветы", 
-                new List<int> { 50, 150, 375 },
-                new List<int> { 1,2,3, },
-                new List<float> { 0, 2, 5, 15}));//хил с цветов
-        }
+        upgradeList.Add(NewUpgrade(
+            "Радиус", 
+            new List<int> { 1,2,5,7,10,15,20,27,34,45,60,70,80,85,90,95 }, 
+            new List<int> { 5,10,15 }, 
+            new List<float> { 3, 3.2f, 3.4f, 3.7f, 4f, 4.5f, 5.1f, 5.9f, 7f, 8f, 9.5f, 10f, 11f, 13, 15, 18, 18}));//основа - радиус взрыва
+        //1
+        upgradeList.Add(NewUpgrade(
+            "Сила взрыва", 
+            new List<int> { 3, 5, 10, 15, 20, 50, 70, 80, 85, 90, 95, 100, 110, 120, 130, 140}, 
+            new List<int> { 5,10,15 },
+            new List<float> { 5, 7, 12, 15, 20, 25, 30, 35, 40, 47, 55, 60, 70, 80, 90, 100, 120 }));//урон в очагах
+        //2
+        upgradeList.Add(NewUpgrade(
+            "Здоровье", 
+            new List<int> { 2,5, 10, 15, 35, 45, 55, 65, 75, 90, 100, 105, 110, 115, 120 }, 
+            new List<int> { 3 ,7, 15}, 
+            new List<float> { 5, 7.5f, 12, 17.5f, 22.5f, 28, 35, 45, 55, 70, 80, 100, 120, 150, 200, 250 }));//стартовое хп
+        //3
+        upgradeList.Add(NewUpgrade(
+            "Скорость крипера", 
+            new List<int> { 5, 10, 25, 35, 45, 55, 65, 70, 77, 88, 99 },
+            new List<int> { 3,7, 10 },
+            new List<float> { 5, 5.5f, 6, 6.5f, 7, 7.5f, 8, 8.5f, 10, 11, 12 }));//скорость
+        //4
+        upgradeList.Add(NewUpgrade(
+            "Съедобные цветы", 
+            new List<int> { 50, 150, 375 },
+            new List<int> { 1,2,3, },
+            new List<float> { 0, 2, 5, 15}));//хил с цветов
     }
 
     // Update is called once per frame

@@ -52,7 +52,8 @@ public class VillageBeh : MonoBehaviour
 
         // Random.Range(1, 1) always returns 1, so the loop waits one second each time.
         await UniTask.WaitForSeconds(Random.Range(1, 1), false, PlayerLoopTiming.Update, default, false);
-        transform.rotation.eulerAngles.Set(0f, transform.rotation.y, 0f);
+        if (cancel) return;
+        transform.rotation = Quaternion.Euler(0f, transform.rotation.eulerAngles.y, 0f);
         var child = transform.GetChild(0).GetComponent<Transform>();
         child.LookAt(new Vector3(child.transform.localPosition.x-10f, transform.localPosition.y, transform.localPosition.z));
 

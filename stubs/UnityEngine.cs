@@ -160,6 +160,8 @@ namespace UnityEngine
         public static Quaternion identity => new Quaternion { w = 1 };
         internal static Quaternion Yaw(float degrees) => new Quaternion { y = MathF.Sin(degrees * Mathf.Deg2Rad / 2), w = MathF.Cos(degrees * Mathf.Deg2Rad / 2) };
         internal float yaw => 2 * MathF.Atan2(y, w) / Mathf.Deg2Rad;
+        // Rotations here are about the vertical axis only, so x and z are dropped.
+        public static Quaternion Euler(float x, float y, float z) => Yaw(y);
         public Vector3 eulerAngles => new Vector3(0, (yaw % 360 + 360) % 360, 0);
     }
 
