@@ -47,6 +47,7 @@ public class DestructableBeh : MonoBehaviour
     private async void SpawnDelay()
     {
         await UniTask.WaitForSeconds(1);
+        if (!this) return;
         this.gameObject.GetComponent<BoxCollider>().enabled = true;
     }
     private void OnTriggerEnter(Collider other)

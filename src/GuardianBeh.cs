@@ -55,6 +55,7 @@ public class GuardianBeh : MonoBehaviour
                 await UniTask.WaitForSeconds(1);
             else
                 await UniTask.WaitForSeconds(2f);
+            if (!this) return;
             // Fires only if the player is still in range once the wait ends.
             if(isPlayerNearby)
                 Shoot();

@@ -11,6 +11,7 @@ public class PointscoreBeh : MonoBehaviour
     {
         this.gameObject.GetComponent<BoxCollider>().enabled = false;
         await UniTask.WaitForSeconds(1.5f);
+        if (!this) return;
         isSpawned = true;
         // Needs an object named exactly "Creeper" in the scene.
         creep = GameObject.Find("Creeper").transform;

@@ -16,6 +16,9 @@ namespace UnityEngine
     {
         public string name;
 
+        // False once the object is destroyed, as in Unity.
+        public static implicit operator bool(Object obj) => obj switch { null => false, Component c => !c.owner.destroyed, GameObject g => !g.destroyed, _ => true };
+
         public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation)
         {
             var copy = original.Clone(null);
