@@ -51,7 +51,7 @@ public class VillageBeh : MonoBehaviour
         if (cancel) return;
 
         // Random.Range(1, 1) always returns 1, so the loop waits one second each time.
-        await UniTask.WaitForSeconds(Random.Range(1, 1), false, PlayerLoopTiming.Update, default, false);
+        await UniTask.WaitForSeconds(Random.Range(1, 1));
         if (cancel) return;
         transform.rotation = Quaternion.Euler(0f, transform.rotation.eulerAngles.y, 0f);
         var child = transform.GetChild(0).GetComponent<Transform>();

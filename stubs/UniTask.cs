@@ -2,21 +2,17 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
-using System.Threading;
 using UnityEngine;
 
 namespace Cysharp.Threading.Tasks
 {
-    public enum PlayerLoopTiming { Update }
-
     [AsyncMethodBuilder(typeof(UniTaskMethodBuilder))]
     public readonly struct UniTask
     {
         readonly Completion completion;
         internal UniTask(Completion completion) { this.completion = completion; }
 
-        public static UniTask WaitForSeconds(float duration, bool ignoreTimeScale = false, PlayerLoopTiming delayTiming = PlayerLoopTiming.Update,
-            CancellationToken cancellationToken = default, bool cancelImmediately = false)
+        public static UniTask WaitForSeconds(float duration)
         {
             var completion = new Completion();
             Engine.After(duration, () => completion.Complete(null));
