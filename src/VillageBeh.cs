@@ -16,7 +16,7 @@ public class VillageBeh : MonoBehaviour
     void Start()
     {
         _cts = new CancellationTokenSource();
-        _ = _cts.Token;
+        token = _cts.Token;
         _rb = GetComponent<Rigidbody>();
         Run();
     }
